@@ -29,13 +29,13 @@ namespace Tests
             servidor = Servidor.Iniciar(puerto, baseDatos);
         }
 
-        protected KNmInhex Conectar(string clave = "admin123")
+        protected KNmInhex Conectar()
         {
             var cliente = new KNmInhex();
             cliente.Set_Appserver("localhost", puerto.ToString());
             object datos;
             string error;
-            cliente.ProgramLogin(new object[] { "ADMIN", clave }, out datos, out error);
+            cliente.ProgramLogin(new object[] { "ADMIN", "admin123" }, out datos, out error);
             return cliente;
         }
 
