@@ -40,7 +40,7 @@ namespace KNmInhexBD
         /// Rebuilds the channel from the stored endpoint values and logs in again with the saved
         /// payload. Needs Set_Appserver and ProgramLogin to have run once, or both values and the
         /// payload are still null. A return code of 1 is treated as a failed login and raised with
-        /// the service's error text.
+        /// its error text.
         /// </summary>
         private void InicializaServer()
         {
@@ -63,13 +63,16 @@ namespace KNmInhexBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((System.ServiceModel.IClientChannel)com).Abort();
             com =
             new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmInhexWCF>(valueA, valueB).Channel;
         }
 
         /// <summary>
-        /// A lost connection or timeout triggers one reconnect and one retry; a second failure in
-        /// the retry is not caught here and reaches the client as thrown.
+        /// A lost connection triggers one reconnect and one retry; a second failure in the retry is
+        /// not caught here and reaches the client as thrown. A timeout reconnects without sending
+        /// the delta again, as the server may already have applied it.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -104,18 +107,10 @@ namespace KNmInhexBD
                     return varRetorno;
                 }
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException e)
             {
                 InicializaServer();
-                object varRetorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (varRetorno == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return varRetorno;
-                }
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
             }
             catch (System.Exception e)
             {
@@ -322,9 +317,9 @@ namespace KNmInhexBD
         #endregion
 
         /// <summary>
-        /// Returns the service's login code. On a lost connection or timeout it returns 0 with the
-        /// exception text and p_data_out set to 0 instead of throwing, so InicializaServer sees no
-        /// error code of 1 and goes on to retry the call.
+        /// Returns the service's login code. On a lost connection or timeout it returns 1 with the
+        /// exception text and p_data_out set to 0 instead of throwing, so InicializaServer raises it
+        /// as a failed login.
         /// </summary>
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
@@ -347,13 +342,13 @@ namespace KNmInhexBD
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException e)
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (System.Exception e)
             {
@@ -540,9 +535,9 @@ namespace KNmInhexBD
 
 
         /// <summary>
-        /// Retried once after a reconnect on a lost connection or timeout, like AS_ApplyUpdates;
-        /// the input is cast again inside each handler because the try block's local is out of
-        /// scope there.
+        /// Retried once after a reconnect on a lost connection, like AS_ApplyUpdates; the input is
+        /// cast again inside the handler because the try block's local is out of scope there. A
+        /// timeout reconnects without running the statement again.
         /// </summary>
         public int EjecutarSQL(System.Object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -567,14 +562,10 @@ namespace KNmInhexBD
                 pDataOUT = (object)pDataOUT1;
                 return i;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException e)
             {
                 InicializaServer();
-                object[] pDataIN1 = (object[])pDataIN;
-                object[] pDataOUT1;
-                int i = com.EjecutarSQL(pDataIN1, out pDataOUT1, out pStError);
-                pDataOUT = (object)pDataOUT1;
-                return i;
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
             }
             catch (System.Exception e)
             {

@@ -16,7 +16,7 @@ namespace Tests
     public abstract class ConServidor : IDisposable
     {
         private readonly int puerto;
-        private readonly string baseDatos = Path.GetTempFileName();
+        protected readonly string baseDatos = Path.GetTempFileName();
         private ServiceHost servidor;
 
         protected ConServidor()

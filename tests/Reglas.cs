@@ -1,7 +1,9 @@
 using System;
+using System.Data;
 using System.Runtime.InteropServices;
 using AppServer;
 using KNmInhexBD;
+using Mono.Data.Sqlite;
 using Xunit;
 
 namespace Tests
@@ -20,6 +22,7 @@ namespace Tests
             object datos, parametros = DBNull.Value;
             Assert.Equal(2, Servidor.Tabla(registros.AS_GetRecords("PROGRAMAS", -1, out enviados, 0, null, ref parametros, ref duenio)).Rows.Count);
             registros.GenerarRMT(new object[] { "A" });
+            Assert.Contains("El tiempo de inactividad", Assert.Throws<COMException>(() => Filas(sql, "SELECT 1")).Message);
             Assert.Equal("ADMIN", Filas(sql, "SELECT USUARIO FROM RMT").Rows[0][0]);
 
             Assert.Contains("El tiempo de inactividad", Assert.Throws<COMException>(() => fecha.BuscarFechaServidor()).Message);
@@ -37,6 +40,32 @@ namespace Tests
             string error;
             var e = Assert.Throws<COMException>(() => cliente.EjecutarSQL(new object[] { "SELECT 1" }, out datos, out error));
             Assert.Equal("Usuario o clave no válidos", e.Message);
+        }
+
+        [Fact]
+        public void UnaRespuestaQueTarda_NoSeVuelveAEnviar()
+        {
+            KNmInhex actualiza = Conectar(), ejecuta = Conectar();
+            var delta = new DataTable("RMT");
+            delta.Columns.Add("DATOS");
+            delta.Rows.Add("A");
+            int errores;
+            object datos;
+            string error;
+            using (var bloqueo = new SqliteConnection("Data Source=" + baseDatos + ";Enlist=False"))
+            {
+                bloqueo.Open();
+                new SqliteCommand("BEGIN IMMEDIATE", bloqueo).ExecuteNonQuery();
+                foreach (KNmInhex cliente in new[] { actualiza, ejecuta })
+                {
+                    var canal = (System.ServiceModel.IContextChannel)typeof(KNmInhex).GetField("com", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(cliente);
+                    canal.OperationTimeout = TimeSpan.FromSeconds(2);
+                }
+                Assert.Throws<COMException>(() => actualiza.AS_ApplyUpdates("RMT", Servidor.Paquete(delta), -1, out errores, ref duenio));
+                Assert.Throws<COMException>(() => ejecuta.EjecutarSQL(new object[] { "INSERT INTO RMT (DATOS) VALUES ('B')" }, out datos, out error));
+            }
+            System.Threading.Thread.Sleep(1000);
+            Assert.Equal(2, Filas(actualiza, "SELECT * FROM RMT").Rows.Count);
         }
 
         [Fact]
