@@ -26,8 +26,8 @@ namespace KNmInhexBD
         private object g_data_in = null;
         private object g_data_out = null;
         private string g_Txterror = null;
-        private string g_valueA = null;
-        private string g_valueB = null;
+        private string g_servidor = null;
+        private string g_puerto = null;
         /// <summary>
         /// Text shown to the client when a call fails from inactivity; several handlers append it
         /// to the exception type name instead of the WCF message.
@@ -38,13 +38,13 @@ namespace KNmInhexBD
         }
         /// <summary>
         /// Rebuilds the channel from the stored endpoint values and logs in again with the saved
-        /// payload. Needs Set_Appserver and ProgramLogin to have run once, or both values and the
+        /// payload. Needs Set_Appserver and ProgramLogin to have run once, or the server, port and
         /// payload are still null. A return code of 1 is treated as a failed login and raised with
         /// its error text.
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             // ProgramLogin overwrites g_data_in with the same value it is given here, so the saved
             // payload stays unchanged.
             int iretorno = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
@@ -56,17 +56,17 @@ namespace KNmInhexBD
         #region IKNmInhex Members
 
         /// <summary>
-        /// Stores both values for later reconnects before opening the channel, so InicializaServer
-        /// can rebuild it with the same arguments.
+        /// Stores the server and port for later reconnects before opening the channel, so
+        /// InicializaServer can rebuild it with the same arguments.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_puerto = puerto;
             if (com != null)
                 ((System.ServiceModel.IClientChannel)com).Abort();
             com =
-            new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmInhexWCF>(valueA, valueB).Channel;
+            new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmInhexWCF>(servidor, puerto).Channel;
         }
 
         /// <summary>
