@@ -461,7 +461,7 @@ namespace KNmInhexBD
                 object[] pArrPrograma1 = (object[])pArrPrograma;
                 object[] pDataOUT1;
                 com.BuscarPathProgramaArreglo(pArrPrograma1, pStParams, pStTipUsua, pStCodUsua, out pDataOUT1);
-                pDataOUT = (object)pDataOUT1;
+                pDataOUT = pDataOUT1;
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -487,8 +487,7 @@ namespace KNmInhexBD
             try
             {
                 object[] pDataIN1 = (object[])pDataIN;
-                int i = com.GenerarRMT(pDataIN1);
-                return i;
+                return com.GenerarRMT(pDataIN1);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -546,7 +545,7 @@ namespace KNmInhexBD
                 object[] pDataIN1 = (object[])pDataIN;
                 object[] pDataOUT1;
                 int i = com.EjecutarSQL(pDataIN1, out pDataOUT1, out pStError);
-                pDataOUT = (object)pDataOUT1;
+                pDataOUT = pDataOUT1;
                 return i;
             }
             catch (System.ServiceModel.FaultException e)
@@ -559,7 +558,7 @@ namespace KNmInhexBD
                 object[] pDataIN1 = (object[])pDataIN;
                 object[] pDataOUT1;
                 int i = com.EjecutarSQL(pDataIN1, out pDataOUT1, out pStError);
-                pDataOUT = (object)pDataOUT1;
+                pDataOUT = pDataOUT1;
                 return i;
             }
             catch (System.TimeoutException e)
